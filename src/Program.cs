@@ -18,20 +18,20 @@ namespace ChannelPointRecorder
                     "which are encoded by base64");
                 return;
             }
-            CPRBase64 b = new CPRBase64();
-            string userName = b.Decode(args[0]);
-            string rewardName = b.Decode(args[1]);
-            string text = b.Decode(args[2]); // Not used yet
-
-            // An empty argument decodes to an empty name, which would create a blank key row or
-            // sheet.
-            if (userName.Length < 1 || rewardName.Length < 1) {
-                WriteError("NEED NAME OF USER AND REWARD");
-                return;
-            }
-
             using (SSLManager xlsx = new SSLManager()) {
                 try {
+                    CPRBase64 b = new CPRBase64();
+                    string userName = b.Decode(args[0]);
+                    string rewardName = b.Decode(args[1]);
+                    string text = b.Decode(args[2]); // Not used yet
+
+                    // An empty argument decodes to an empty name, which would create a blank key row or
+                    // sheet.
+                    if (userName.Length < 1 || rewardName.Length < 1) {
+                        WriteError("NEED NAME OF USER AND REWARD");
+                        return;
+                    }
+
                     // Load or Create File
                     if (xlsx.LoadFrom(saveFileName) == false) {
                         // CreateFile already renames the default sheet to this reward, so

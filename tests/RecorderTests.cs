@@ -116,5 +116,37 @@ namespace ChannelPointRecorder.Tests
                 Assert.True(book.Worksheet("Hydrate").Cell(2, 1).IsEmpty());
             }
         }
+
+        [Fact]
+        public void MistakesAreLoggedAndLeaveWorkbookAlone()
+        {
+            string file = Path.Combine(dir, "ChannelRewardsLog.xlsx");
+            string log = Path.Combine(dir, "error.log");
+            Redeem("alice", "Hydrate");
+            byte[] saved = File.ReadAllBytes(file);
+            void AssertLogged(string message, params string[] args)
+            {
+                File.Delete(log);
+                (int code, string err) = Run(args);
+                Assert.Equal(0, code);
+                Assert.Contains(message, err);
+                Assert.Contains(message, File.ReadAllText(log));
+                Assert.Equal(saved, File.ReadAllBytes(file));
+            }
+
+            AssertLogged("NEED 3 ARGS", Base64("alice"), Base64("Hydrate"));
+            AssertLogged("NEED NAME OF USER AND REWARD", "", Base64("Hydrate"), "");
+            AssertLogged("NEED NAME OF USER AND REWARD", Base64("alice"), "", "");
+            AssertLogged("Base-64", "not base64!", Base64("Hydrate"), "");
+            using (XLWorkbook book = Open()) {
+                book.Worksheet("Hydrate").Range(1, 3, 1, 10000).Value = 1;
+                book.Save();
+            }
+            saved = File.ReadAllBytes(file);
+            AssertLogged("COLUMN INDEX OVERFLOW", Base64("alice"), Base64("Hydrate"), "");
+            saved = Encoding.UTF8.GetBytes("not a workbook");
+            File.WriteAllBytes(file, saved);
+            AssertLogged(" : ", Base64("alice"), Base64("Hydrate"), "");
+        }
     }
 }
