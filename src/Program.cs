@@ -50,7 +50,11 @@ namespace ChannelPointRecorder
 
                     if (xlsx.SearchWorkSheet(rewardName) == false) {
                         // Create Sheet
-                        xlsx.SL.AddWorksheet(rewardName);
+                        // A name the workbook refuses (too long, or differing only in case from
+                        // another sheet) must not fall through to the sheet selected before.
+                        if (xlsx.SL.AddWorksheet(rewardName) == false) {
+                            throw new Exception("SHEET CREATE ERROR: cannot create the sheet \"" + rewardName + "\"");
+                        }
                         xlsx.SL.SelectWorksheet(rewardName);
                         // Insert names
                         row = 1;

@@ -138,6 +138,7 @@ namespace ChannelPointRecorder.Tests
             AssertLogged("NEED NAME OF USER AND REWARD", "", Base64("Hydrate"), "");
             AssertLogged("NEED NAME OF USER AND REWARD", Base64("alice"), "", "");
             AssertLogged("Base-64", "not base64!", Base64("Hydrate"), "");
+            AssertLogged("SHEET CREATE ERROR", Base64("bob"), Base64("hydrate"), "");
             using (XLWorkbook book = Open()) {
                 book.Worksheet("Hydrate").Range(1, 3, 1, 10000).Value = 1;
                 book.Save();
